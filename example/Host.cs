@@ -48,11 +48,7 @@ namespace Example
             Ui = new UiContext(new InputScheduler(Resolver));
         }
 
-        public ProductProto Product(ProductProto.ID id)
-        {
-            ProtosDb.TryGetProto(id, out ProductProto? product);
-            return product!;
-        }
+        public ProductProto Product(ProductProto.ID id) => ProtosDb.GetOrThrow<ProductProto>(id);
 
         /// <summary>
         /// A battleship holding 150 of 400 diesel, crew needed 20, with its own asset manager; when

@@ -24,15 +24,12 @@ namespace Example
             var inspector = new TravelingFleetInspector(host.Ui, ship);
 
             Console.WriteLine("Panel added by the mod:");
-            foreach (UiComponent panel in inspector.Panels)
+            foreach (UiComponent component in inspector.Panels.SelectMany(Host.Descendants))
             {
-                foreach (UiComponent component in Host.Descendants(panel))
-                {
-                    if (component is Label label)
-                        Console.WriteLine($"  Label: {label.Text}");
-                    else if (component is ButtonText button)
-                        Console.WriteLine($"  Button: [{button.Text}]");
-                }
+                if (component is Label label)
+                    Console.WriteLine($"  Label: {label.Text}");
+                else if (component is ButtonText button)
+                    Console.WriteLine($"  Button: [{button.Text}]");
             }
             List<ButtonText> buttons = Host.Buttons(inspector);
             PrintShip(ship);

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Immutable;
 using System.Linq;
 using Mafi.Core.Fleet;
@@ -67,9 +66,7 @@ namespace BattleShipFuelMod
         {
             ProtosDb prototypesDb = registrator.PrototypesDb;
             ImmutableArray<Proto> unlocks = partIds
-                .Select(partId => prototypesDb.TryGetProto(partId, out FleetEntityPartProto? part)
-                    ? (Proto)part
-                    : throw new InvalidOperationException($"Fleet part {partId} is not registered."))
+                .Select(partId => (Proto)prototypesDb.GetOrThrow<FleetEntityPartProto>(partId))
                 .ToImmutableArray();
             prototypesDb.Add(new ResearchNodeProto(
                 id,

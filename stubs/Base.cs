@@ -1,6 +1,5 @@
 // Stand-in for the host game's base content: the ids the mod names, and the protos the base game
 // registers before any mod runs (products, the base fleet parts and the patrol and battleship hulls).
-using System;
 using System.Collections.Immutable;
 using Mafi.Core.Economy;
 using Mafi.Core.Fleet;
@@ -78,9 +77,7 @@ namespace Mafi.Base
     public static class AssetValueExtensions
     {
         public static AssetValue ToAssetValue(this ProductProto.ID id, int quantity, ProtosDb protosDb) =>
-            protosDb.TryGetProto(id, out ProductProto? product)
-                ? new AssetValue(ImmutableArray.Create(product.WithQuantity(quantity.Quantity())))
-                : throw new InvalidOperationException($"Product '{id}' is not registered.");
+            new(ImmutableArray.Create(protosDb.GetOrThrow<ProductProto>(id).WithQuantity(quantity.Quantity())));
     }
 
     /// <summary>What the base game registers before mods run; the host runs it, never a mod.</summary>

@@ -67,6 +67,9 @@ namespace Mafi.Core.Prototypes
             return proto != null;
         }
 
+        public T GetOrThrow<T>(Proto.ID id) where T : Proto =>
+            TryGetProto(id, out T? proto) ? proto : throw new InvalidOperationException($"No {typeof(T).Name} '{id}' is registered.");
+
         public void RemoveOrThrow(Proto.ID id)
         {
             if (!m_protos.Remove(id))

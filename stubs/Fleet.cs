@@ -214,10 +214,8 @@ namespace Mafi.Core.Fleet
                 int index = m_groupCounts.GetValueOrDefault(kind);
                 m_groupCounts[kind] = index + 1;
                 string id = $"{m_hull.Id}{kind}Group" + (alwaysIndexed || index > 0 ? "_" + index : "");
-                m_groups.Add(new FleetPartsGroupProto(new Proto.ID(id), slots, isFront, parts
-                    .Select(p => m_protosDb.TryGetProto(p, out FleetEntityPartProto? part)
-                        ? part : throw new InvalidOperationException($"Hull '{m_hull.Id}' lists part '{p}' that is not registered."))
-                    .ToImmutableArray()));
+                m_groups.Add(new FleetPartsGroupProto(new Proto.ID(id), slots, isFront,
+                    parts.Select(p => m_protosDb.GetOrThrow<FleetEntityPartProto>(p)).ToImmutableArray()));
                 return this;
             }
 
