@@ -11,16 +11,16 @@ namespace BattleShipFuelMod;
 public class BattleShipFleetData : IModData
 {
     /// <summary>
-    /// Static, so the guard holds across every instance created in the same process.
+    /// Static, so the guard holds across every instance created for the same prototype database.
     /// </summary>
-    private static bool _alreadyRegistered;
+    private static Mafi.Core.Prototypes.ProtosDb? _registeredProtosDb;
 
     public void RegisterData(
         ProtoRegistrator registrator)
     {
         // The flag is set only after all three steps finish, so if one of them throws, a later
         // call runs the whole sequence again.
-        if (_alreadyRegistered)
+        if (_registeredProtosDb == registrator.PrototypesDb)
         {
             return;
         }
@@ -32,7 +32,7 @@ public class BattleShipFleetData : IModData
         ReplacePatrolHull(registrator, prototypesDb);
         ReplaceBattleShipHull(registrator, prototypesDb);
 
-        _alreadyRegistered = true;
+        _registeredProtosDb = registrator.PrototypesDb;
     }
 
     /// <summary>
@@ -249,8 +249,7 @@ public class BattleShipFleetData : IModData
                 "BattleshipHullFuelTankUpgradeGroup" + (i > 0 ? "_" + i : "")));
         }
 
-        // Only a weapons group and a hull-upgrade group are added here. The engine, radar and
-        // fuel-tank groups removed above are not rebuilt for this hull.
+        // Every group removed above is rebuilt; this hull has front weapons only.
         registrator.FleetEntityHullProtoBuilder
             .Start("Battleship", Ids.Fleet.Hulls.Battleship)
             .SetBattlePriority(40)
@@ -262,6 +261,11 @@ public class BattleShipFleetData : IModData
                 "Assets/Unity/UserInterface/Ship/BattleshipHull512x128.png",
                 Mafi.PercentExtensions.Percent(100),
                 Mafi.PercentExtensions.Percent(21)))
+            .AddEngineUpgradeGroup(
+                Ids.Fleet.Engines.EngineT1,
+                Ids.Fleet.Engines.EngineT2,
+                Ids.Fleet.Engines.EngineT3,
+                BattleShipResearchIds.FleetParts.EngineT4)
             .AddWeaponsGroup(6, true,
                 new Mafi.Core.Fleet.FleetEntityPartProto.ID[]
                 {
@@ -274,6 +278,14 @@ public class BattleShipFleetData : IModData
                 Ids.Fleet.Armor.ArmorT1,
                 Ids.Fleet.Armor.ArmorT2,
                 BattleShipResearchIds.FleetParts.ArmorT3)
+            .AddRadarUpgradeGroup(
+                Ids.Fleet.Bridges.BridgeT1,
+                Ids.Fleet.Bridges.BridgeT2,
+                Ids.Fleet.Bridges.BridgeT3,
+                BattleShipResearchIds.FleetParts.BridgeT4)
+            .AddFuelTankUpgradeGroup(
+                Ids.Fleet.FuelTanks.FuelTankT1,
+                BattleShipResearchIds.FleetParts.FuelTankT2)
             .BuildAndAdd();
     }
 }

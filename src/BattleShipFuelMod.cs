@@ -26,10 +26,11 @@ namespace BattleShipFuelMod
         /// </summary>
         private static Harmony? harmony;
         /// <summary>
-        /// Static guard so prototypes are registered once per process, even if the mod is
-        /// constructed again. It is set only after both RegisterData calls succeed.
+        /// Static guard so prototypes are registered once per prototype database (each game has its
+        /// own), even if the mod is constructed again. It is set only after both RegisterData calls
+        /// succeed.
         /// </summary>
-        private static bool _isRegistered;
+        private static Mafi.Core.Prototypes.ProtosDb? _registeredProtosDb;
 
         public ModManifest Manifest { get; set; }
         public ModJsonConfig JsonConfig => new(this);
@@ -106,7 +107,7 @@ namespace BattleShipFuelMod
 
         public void RegisterPrototypes(ProtoRegistrator registrator)
         {
-            if (_isRegistered)
+            if (_registeredProtosDb == registrator.PrototypesDb)
             {
                 Log.Info("[BSFuelMod] 已注册，跳过");
                 return;
@@ -116,7 +117,7 @@ namespace BattleShipFuelMod
             {
                 registrator.RegisterData<BattleShipFleetData>();
                 registrator.RegisterData<BattleShipResearchData>();
-                _isRegistered = true;
+                _registeredProtosDb = registrator.PrototypesDb;
                 Log.Info("[BSFuelMod] 注册成功");
             }
             catch (Exception ex)
@@ -148,7 +149,7 @@ namespace BattleShipFuelMod
 
         public void Dispose()
         {
-            harmony?.UnpatchAll();
+            harmony?.UnpatchAll(harmony.Id);
             harmony = null;
         }
 

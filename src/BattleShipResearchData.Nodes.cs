@@ -16,7 +16,7 @@ namespace BattleShipFuelMod
         {
             RegisterNode(registrator, BattleShipResearchIds.Research.SuperchargedEngine,
                 "Supercharged Engine",
-                "Unlocks the supercharged engine for patrol ships.",
+                "Unlocks the supercharged engine for patrol ships and battleships.",
                 BattleShipResearchIds.FleetParts.EngineT4);
         }
 

@@ -108,11 +108,13 @@ namespace BattleShipFuelMod
 
         private static string Unescape(string s)
         {
-            // Handles only quote, backslash, newline and tab escapes; others stay as written.
-            return s.Replace("\\\"", "\"")
-                    .Replace("\\\\", "\\")
+            // Handles only quote, backslash, newline and tab escapes; others stay as written. An
+            // escaped backslash is held as a NUL until the end, so it starts no other escape.
+            return s.Replace("\\\\", "\0")
+                    .Replace("\\\"", "\"")
                     .Replace("\\n", "\n")
-                    .Replace("\\t", "\t");
+                    .Replace("\\t", "\t")
+                    .Replace("\0", "\\");
         }
 
         private static void AddRange(this Dictionary<string, string> dict, Dictionary<string, string> other)

@@ -1,5 +1,6 @@
 using System.Linq;
 using Example;
+using HarmonyLib;
 using Mafi.Base;
 using Mafi.Core.Fleet;
 using Mafi.Core.Research;
@@ -18,6 +19,10 @@ namespace BattleShipFuelMod.Tests
         private static ButtonText Button(TravelingFleetInspector inspector, string caption) =>
             Host.Buttons(inspector).Single(b => b.Text.Value == caption);
 
+        private static int s_otherModCalls;
+
+        public static void OtherModPostfix() => s_otherModCalls++;
+
         [Fact]
         public void PanelButtonsChangeTheShipUntilDispose()
         {
@@ -33,13 +38,19 @@ namespace BattleShipFuelMod.Tests
             Assert.Equal(430, ship.FleetEntity.FuelTankCapacity.Value);
             Assert.Equal(17, ship.FleetEntity.CrewNeeded.GetValue());
 
+            // Another mod's patch on the same constructor outlives this mod's Dispose.
+            var otherMod = new Harmony("other.mod");
+            otherMod.Patch(typeof(TravelingFleetInspector).GetConstructors()[0],
+                postfix: new HarmonyMethod(typeof(InspectorTests).GetMethod(nameof(OtherModPostfix))));
             s_host.Mod.Dispose();
             try
             {
                 Assert.Empty(new TravelingFleetInspector(s_host.Ui, ship).Panels);
+                Assert.Equal(1, s_otherModCalls);
             }
             finally
             {
+                otherMod.UnpatchAll(otherMod.Id);
                 s_host.Mod.Initialize(s_host.Resolver, false);
             }
         }

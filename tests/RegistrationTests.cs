@@ -51,9 +51,11 @@ namespace BattleShipFuelMod.Tests
 
             var battleship = Get<FleetEntityHullProto>(Ids.Fleet.Hulls.Battleship);
             Assert.Equal((40, 4000), (battleship.BattlePriority, battleship.HullHp));
-            Assert.Equal(new[] { "Gun1", "Gun2", "Gun3", "Gun4" }, PartIds(battleship.Groups[0]));
-            Assert.Equal(new[] { "ArmorT1", "ArmorT2", "ArmorT3" }, PartIds(battleship.Groups[1]));
-            Assert.Equal(new[] { 6, 4 }, battleship.Groups.Select(g => g.Slots));
+            Assert.Equal(new[] { "EngineT4", "Gun4", "ArmorT3", "BridgeT4", "FuelTankT2" },
+                battleship.Groups.Select(g => g.Parts.Last().Id.Value));
+            Assert.Equal(new[] { "Gun1", "Gun2", "Gun3", "Gun4" }, PartIds(battleship.Groups[1]));
+            Assert.Equal(new[] { "ArmorT1", "ArmorT2", "ArmorT3" }, PartIds(battleship.Groups[2]));
+            Assert.Equal(new[] { 1, 6, 4, 1, 1 }, battleship.Groups.Select(g => g.Slots));
         }
 
         [Fact]
@@ -78,7 +80,7 @@ namespace BattleShipFuelMod.Tests
         }
 
         [Fact]
-        public void SecondRegistrationChangesNothing()
+        public void SecondRegistrationChangesNothingButANewGameGetsItsOwn()
         {
             var patrol = Get<FleetEntityHullProto>(Ids.Fleet.Hulls.Patrol);
             var node = Get<ResearchNodeProto>(BattleShipResearchIds.Research.MegaFuelTank);
@@ -89,19 +91,27 @@ namespace BattleShipFuelMod.Tests
 
             Assert.Same(patrol, Get<FleetEntityHullProto>(Ids.Fleet.Hulls.Patrol));
             Assert.Same(node, Get<ResearchNodeProto>(BattleShipResearchIds.Research.MegaFuelTank));
+
+            // A second game in the same process starts from a fresh ProtosDb.
+            var nextGame = new ProtoRegistrator(new ProtosDb());
+            nextGame.RegisterData<BaseGameData>();
+            new BattleShipFuelMod(new ModManifest("next game")).RegisterPrototypes(nextGame);
+            Assert.True(nextGame.PrototypesDb.TryGetProto(BattleShipResearchIds.Research.MegaFuelTank, out ResearchNodeProto? _));
+            Assert.True(nextGame.PrototypesDb.TryGetProto(new Proto.ID("BattleshipHullFuelTankUpgradeGroup"), out FleetPartsGroupProto? tanks));
+            Assert.Equal("FuelTankT2", tanks!.Parts.Last().Id.Value);
         }
 
         [Fact]
         public void BaseGameHullsAreReplacedNotDoubled()
         {
-            // The base game built both hulls with an engine, radar and fuel-tank group each.
+            // The base game built both hulls with an engine, radar and fuel-tank group each; the mod
+            // rebuilds them under the same ids.
             Assert.Equal(1000, Get<FleetEntityHullProto>(Ids.Fleet.Hulls.Patrol).HullHp);
             Assert.Contains("Gun4", PartIds(Get<FleetPartsGroupProto>(new Proto.ID("PatrolHullGunsGroup_0"))));
             Assert.False(s_db.TryGetProto(new Proto.ID("PatrolHullGunsGroup_2"), out Proto? _));
-            foreach (string removed in new[] { "EngineUpgradeGroup", "RadarUpgradeGroup", "FuelTankUpgradeGroup" })
-                Assert.False(s_db.TryGetProto(new Proto.ID("BattleshipHull" + removed), out Proto? _), removed);
-            Assert.Same(Get<FleetEntityHullProto>(Ids.Fleet.Hulls.Battleship).Groups[0],
-                Get<FleetPartsGroupProto>(new Proto.ID("BattleshipHullGunsGroup_0")));
+            var battleship = Get<FleetEntityHullProto>(Ids.Fleet.Hulls.Battleship);
+            foreach (string group in new[] { "EngineUpgradeGroup", "GunsGroup_0", "RadarUpgradeGroup", "FuelTankUpgradeGroup" })
+                Assert.Contains(Get<FleetPartsGroupProto>(new Proto.ID("BattleshipHull" + group)), battleship.Groups);
         }
     }
 }

@@ -2,7 +2,7 @@ using System.Globalization;
 using Example;
 using Xunit;
 
-// The mod registers its protos, loads its translations and patches the inspector once per
+// The mod loads its translations once per process and patches the inspector for the whole
 // process, so the tests share one host and run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
