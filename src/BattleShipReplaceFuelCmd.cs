@@ -57,7 +57,7 @@ namespace BattleShipFuelMod
         {
             BattleShipReplaceFuelCmd replaceFuelCmd;
             if (reader.TryStartClassDeserialization<BattleShipReplaceFuelCmd>(out replaceFuelCmd))
-                reader.EnqueueDataDeserialization((object) replaceFuelCmd, BattleShipReplaceFuelCmd.s_deserializeDataDelayedAction);
+                reader.EnqueueDataDeserialization(replaceFuelCmd, BattleShipReplaceFuelCmd.s_deserializeDataDelayedAction);
             return replaceFuelCmd;
         }
 
@@ -66,8 +66,8 @@ namespace BattleShipFuelMod
             base.DeserializeData(reader);
             // Readonly fields are set by name through the reader, so their names must stay as
             // declared.
-            reader.SetField<BattleShipReplaceFuelCmd>(this, "ShipId", (object) EntityId.Deserialize(reader));
-            reader.SetField<BattleShipReplaceFuelCmd>(this, "FuelId", (object) Mafi.Core.Products.ProductProto.ID.Deserialize(reader));
+            reader.SetField<BattleShipReplaceFuelCmd>(this, "ShipId", EntityId.Deserialize(reader));
+            reader.SetField<BattleShipReplaceFuelCmd>(this, "FuelId", Mafi.Core.Products.ProductProto.ID.Deserialize(reader));
         }
 
         /// <summary>
@@ -75,8 +75,8 @@ namespace BattleShipFuelMod
         /// </summary>
         static BattleShipReplaceFuelCmd()
         {
-            BattleShipReplaceFuelCmd.s_serializeDataDelayedAction = (Action<object, BlobWriter>) ((obj, writer) => ((BattleShipReplaceFuelCmd) obj).SerializeData(writer));
-            BattleShipReplaceFuelCmd.s_deserializeDataDelayedAction = (Action<object, BlobReader>) ((obj, reader) => ((BattleShipReplaceFuelCmd) obj).DeserializeData(reader));
+            BattleShipReplaceFuelCmd.s_serializeDataDelayedAction = (obj, writer) => ((BattleShipReplaceFuelCmd) obj).SerializeData(writer);
+            BattleShipReplaceFuelCmd.s_deserializeDataDelayedAction = (obj, reader) => ((BattleShipReplaceFuelCmd) obj).DeserializeData(reader);
         }
     }
 }

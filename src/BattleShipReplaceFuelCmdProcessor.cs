@@ -43,13 +43,13 @@ namespace BattleShipFuelMod
         {
             if (!m_entitiesManager.TryGetEntity(cmd.ShipId, out BattleShip ship))
             {
-                cmd.SetResultError($"Failed to find battleship with id {((EntityId)cmd.ShipId)}.");
+                cmd.SetResultError($"Failed to find battleship with id {cmd.ShipId}.");
             }
-            else if (!m_protosDb.TryGetProto<ProductProto>((Proto.ID)cmd.FuelId, out ProductProto newFuelProto))
+            else if (!m_protosDb.TryGetProto<ProductProto>(cmd.FuelId, out ProductProto newFuelProto))
             {
                 cmd.SetResultError($"Failed to find product with id {cmd.FuelId}.");
             }
-            else if (!((Ship)ship).IsDocked)
+            else if (!ship.IsDocked)
             {
                 cmd.SetResultError("BattleShip must be docked to change fuel.");
             }
@@ -75,8 +75,7 @@ namespace BattleShipFuelMod
                 return;
             }
 
-            EntityContext context = ((Entity)ship).Context;
-            IAssetTransactionManager assetTransactionManager = context.AssetTransactionManager;
+            IAssetTransactionManager assetTransactionManager = ship.Context.AssetTransactionManager;
 
             // 3. 将旧燃料储存回资产系统
             if (oldFuelQuantity.IsPositive)

@@ -67,7 +67,7 @@ namespace BattleShipFuelMod
         {
             BattleShipStatModificationCmd statModCmd;
             if (reader.TryStartClassDeserialization<BattleShipStatModificationCmd>(out statModCmd))
-                reader.EnqueueDataDeserialization((object) statModCmd, BattleShipStatModificationCmd.s_deserializeDataDelayedAction);
+                reader.EnqueueDataDeserialization(statModCmd, BattleShipStatModificationCmd.s_deserializeDataDelayedAction);
             return statModCmd;
         }
 
@@ -76,10 +76,10 @@ namespace BattleShipFuelMod
             base.DeserializeData(reader);
             // Fields are readonly, so they are set by name through the reader; renaming a field
             // breaks loading.
-            reader.SetField<BattleShipStatModificationCmd>(this, "ShipId", (object) EntityId.Deserialize(reader));
+            reader.SetField<BattleShipStatModificationCmd>(this, "ShipId", EntityId.Deserialize(reader));
             // Must read in the same order SerializeData wrote: id, type, then amount.
-            reader.SetField<BattleShipStatModificationCmd>(this, "ModificationType", (object) (StatModificationType) reader.ReadInt());
-            reader.SetField<BattleShipStatModificationCmd>(this, "Amount", (object) reader.ReadInt());
+            reader.SetField<BattleShipStatModificationCmd>(this, "ModificationType", (StatModificationType) reader.ReadInt());
+            reader.SetField<BattleShipStatModificationCmd>(this, "Amount", reader.ReadInt());
         }
 
         /// <summary>
@@ -88,8 +88,8 @@ namespace BattleShipFuelMod
         /// </summary>
         static BattleShipStatModificationCmd()
         {
-            BattleShipStatModificationCmd.s_serializeDataDelayedAction = (Action<object, BlobWriter>) ((obj, writer) => ((BattleShipStatModificationCmd) obj).SerializeData(writer));
-            BattleShipStatModificationCmd.s_deserializeDataDelayedAction = (Action<object, BlobReader>) ((obj, reader) => ((BattleShipStatModificationCmd) obj).DeserializeData(reader));
+            BattleShipStatModificationCmd.s_serializeDataDelayedAction = (obj, writer) => ((BattleShipStatModificationCmd) obj).SerializeData(writer);
+            BattleShipStatModificationCmd.s_deserializeDataDelayedAction = (obj, reader) => ((BattleShipStatModificationCmd) obj).DeserializeData(reader);
         }
     }
 }

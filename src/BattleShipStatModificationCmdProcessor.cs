@@ -41,7 +41,7 @@ namespace BattleShipFuelMod
         {
             if (!m_entitiesManager.TryGetEntity(cmd.ShipId, out BattleShip ship))
             {
-                cmd.SetResultError($"Failed to find battleship with id {((EntityId)cmd.ShipId)}.");
+                cmd.SetResultError($"Failed to find battleship with id {cmd.ShipId}.");
             }
             else
             {
@@ -53,7 +53,7 @@ namespace BattleShipFuelMod
         private void ModifyStat(BattleShip ship, StatModificationType type, int amount)
         {
             FleetEntity fleetEntity = ship.FleetEntity;
-            Mafi.Log.Info($"[BSFuelMod] Start modifying {type} for ship {((Entity)ship).Id}, amount: {amount}");
+            Mafi.Log.Info($"[BSFuelMod] Start modifying {type} for ship {ship.Id}, amount: {amount}");
 
             // Types other than the two handled cases pass through with only the start and finish
             // logs.
@@ -94,7 +94,7 @@ namespace BattleShipFuelMod
                     break;
             }
 
-            Mafi.Log.Info($"[BSFuelMod] Finished modifying {type} by {amount} for ship {((Entity)ship).Id}");
+            Mafi.Log.Info($"[BSFuelMod] Finished modifying {type} by {amount} for ship {ship.Id}");
         }
 
         /// <summary>
