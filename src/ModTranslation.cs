@@ -80,14 +80,12 @@ namespace BattleShipFuelMod
 
         public static LocStrFormatted Loc(string text)
         {
-            string translated = Get(text);
-            return new LocStrFormatted(translated);
+            return new LocStrFormatted(Get(text));
         }
 
         public static LocStrFormatted LocFmt(string template, params object[] args)
         {
-            string translated = GetFmt(template, args);
-            return new LocStrFormatted(translated);
+            return new LocStrFormatted(GetFmt(template, args));
         }
 
         private static Dictionary<string, string> ParseJson(string json)
