@@ -18,7 +18,7 @@ public class BattleShipFleetData : IModData
     public void RegisterData(
         ProtoRegistrator registrator)
     {
-        // The flag is set only after all three steps finish, so if one of them throws, a later
+        // The guard is set only after all three steps finish, so if one of them throws, a later
         // call runs the whole sequence again.
         if (_registeredProtosDb == registrator.PrototypesDb)
         {
@@ -90,8 +90,8 @@ public class BattleShipFleetData : IModData
             feVsBuildings: 500,
             armourVsFe: 30,
             modulesVsFe: 22,
-            hitChance: Mafi.PercentExtensions.Percent(80),
-            enemyHitChance: Mafi.PercentExtensions.Percent(60),
+            hitChance: 80.Percent(),
+            enemyHitChance: 60.Percent(),
             crewNeeded: 25,
             graphics: new Mafi.Core.Fleet.FleetEntityGfx(
                 "Assets/Base/Ships/BattleShip/Icons/Gun4.png",
@@ -188,8 +188,8 @@ public class BattleShipFleetData : IModData
             .SetHullValue(Mafi.Core.Economy.AssetValue.Empty)
             .SetHullGraphics(new Mafi.Core.Fleet.FleetEntityHullProto.Gfx(
                 "Assets/Unity/UserInterface/Ship/PatrolHull512x128.png",
-                Mafi.PercentExtensions.Percent(57),
-                Mafi.PercentExtensions.Percent(42)))
+                57.Percent(),
+                42.Percent()))
             .AddEngineUpgradeGroup(
                 Ids.Fleet.Engines.EngineT1,
                 Ids.Fleet.Engines.EngineT2,
@@ -259,8 +259,8 @@ public class BattleShipFleetData : IModData
             .SetHullValue(Mafi.Core.Economy.AssetValue.Empty)
             .SetHullGraphics(new Mafi.Core.Fleet.FleetEntityHullProto.Gfx(
                 "Assets/Unity/UserInterface/Ship/BattleshipHull512x128.png",
-                Mafi.PercentExtensions.Percent(100),
-                Mafi.PercentExtensions.Percent(21)))
+                100.Percent(),
+                21.Percent()))
             .AddEngineUpgradeGroup(
                 Ids.Fleet.Engines.EngineT1,
                 Ids.Fleet.Engines.EngineT2,
