@@ -241,17 +241,17 @@ namespace BattleShipFuelMod
                 };
                 rootColumn.Add(statHeader.AlignSelfCenter());
 
-                var statRow1 = new Row(3.pt());
+                var statRow = new Row(3.pt());
                 
                 // Fuel Capacity +30 button
-                AddStatButton(statRow1, getEntity, context, StatModificationType.FuelCapacity,
+                AddStatButton(statRow, getEntity, context, StatModificationType.FuelCapacity,
                     ModTranslation.Get("Fuel Capacity +30"), 30);
                 
                 // Crew -3 button
-                AddStatButton(statRow1, getEntity, context, StatModificationType.CrewNeeded,
+                AddStatButton(statRow, getEntity, context, StatModificationType.CrewNeeded,
                     ModTranslation.Get("Crew -3"), -3);
 
-                rootColumn.Add(statRow1.AlignSelfCenter());
+                rootColumn.Add(statRow.AlignSelfCenter());
 
                 // Get the UiComponent type from assembly
                 Type? uiComponentType = AccessTools.TypeByName("Mafi.Unity.UiToolkit.Component.UiComponent");
